@@ -1,0 +1,46 @@
+using SEngine.Core;
+using SEngine.Core.CEF;
+using SEngine.PluginBase;
+using System.Linq;
+
+namespace Common.Plugin.EmergencyAlarmLabelPlugin
+{
+    public class PluginInit : SEngine.PluginBase.IPluginInit
+    {
+        public static string URL = "";
+        public static string PluginID = "EmergencyAlarmLabel";
+        public static string PluginKey = "20017";
+        public void LoadingInit()
+        {
+            //数据源
+            PluginInfo plugin = PluginManager.Instance.LabelPlugins.Find(x => x.PluginId == PluginID);
+            PluginConfigManager.Instance.UpdateComponentDictionary(plugin);
+
+            //获取标签服务的地址
+            PluginConfig pluginConfig = PluginConfigManager.Instance.componentDictionary.ElementAt(0).Value.ElementAt(0);
+            URL = $"{pluginConfig.ProtocalType}://{pluginConfig.ServerIP}:{pluginConfig.ServerPort}{"/iarrm-bldm/web/base_label_isee_emergency_alarm#/"}";
+
+            //创建窗口
+            int EmergencyCount = 1;
+            for (int i = 0; i < EmergencyCount; i++)
+            {
+
+                CefControlEx electronWindow;
+                if (PluginConfigManager.Instance.componentDictionary != null &&
+                    PluginConfigManager.Instance.componentDictionary.Count > 0)
+                {
+                    electronWindow = new CefControlEx() { Address = URL };
+                }
+                else
+                {
+                    electronWindow = new CefControlEx();
+                }
+                ExpendMethod.CefInitLayer.Children.Add(electronWindow);
+                ExpendMethod.AddCefWindow(electronWindow.Address, electronWindow);
+            }
+        }
+        public void UnLoadingInit()
+        {
+        }
+    }
+}
