@@ -193,7 +193,7 @@ namespace SEngine.Core
     {
         public static string TranslateErrorCode(int code)
         {
-            return "错误码 " + code;
+            return ErrorTransfer.ErrorCodeTransfer(code);
         }
     }
 }
