@@ -147,6 +147,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             if (vt.ParentNode.Visible == Visibility.Visible) return;
 
             vt.ParentNode.Visible = Visibility.Visible;
+            this.SetParentNodeVisible(vt.ParentNode);
         }
 
         private void CreateSubNodes(VideoTree pNode, Dictionary<string, List<ORG_INFO>> gDict, Dictionary<string, List<DEV_INFO>> gDoors, List<VideoTree> leafNodes)

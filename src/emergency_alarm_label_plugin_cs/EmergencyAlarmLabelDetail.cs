@@ -314,6 +314,12 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
         }
         public override async void Dispose()
         {
+            if (_talkID >= 0)
+            {
+                ARClientResourcesDALBase.Instance.StopTalk(_talkID);
+                _talkID = -1;
+            }
+            await bodyLabelVideo.StopVideo();
             base.Dispose();
         }
 

@@ -143,7 +143,7 @@ namespace SEngine.PluginBase
     }
 
     /// <summary>
-    /// 标注详情：按 LabelInfo 的宽高放到给定画布的给定位置，Close 时取下
+    /// 标注详情：按 LabelInfo 的宽高放到给定画布的给定位置，Close 时取下并释放（Dispose）
     /// </summary>
     public class LabelDetailCommonControl : UserControl
     {
@@ -199,6 +199,7 @@ namespace SEngine.PluginBase
         public virtual void Close()
         {
             (Parent as Panel)?.Children.Remove(this);
+            Dispose();
         }
 
         public virtual void Dispose() { }
