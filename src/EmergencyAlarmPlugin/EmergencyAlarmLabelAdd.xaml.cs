@@ -50,7 +50,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
 
             txtBodyName.TextChanged += async delegate (object s1, TextChangedEventArgs e2)
             {
-                if (txtBodyName.Text.Length >= 32)
+                if (txtBodyName.Text.Length >= txtBodyName.MaxLength)
                 {
                     popupLabelName.Text = "超出最大字符数限制!";
                     textBoxPopup.IsOpen = true;
@@ -86,12 +86,12 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
         {
             if (_eaInfo != null)
             {
-                var abcd = new SEngine.Model.Info.CommonLabelInfo<EmergencyAlarmInfo>() { DeviceAlarmIndexCode = _eaInfo?.devCode, CameraIndexCode = _eaInfo?.cameraIndex, ConcreteLabelInfo = _eaInfo };
-                string smq_Info;
-                string loginfostring = "";
-                JsonController.SerializeObject<SEngine.Model.Info.CommonLabelInfo<EmergencyAlarmInfo>>(out smq_Info, out loginfostring, abcd);
+                var commonLabelInfo = new SEngine.Model.Info.CommonLabelInfo<EmergencyAlarmInfo>() { DeviceAlarmIndexCode = _eaInfo?.devCode, CameraIndexCode = _eaInfo?.cameraIndex, ConcreteLabelInfo = _eaInfo };
+                string err;
+                string labelInfoJson = "";
+                JsonController.SerializeObject<SEngine.Model.Info.CommonLabelInfo<EmergencyAlarmInfo>>(out err, out labelInfoJson, commonLabelInfo);
                 LabelInfo.LabelDetailTitle = this.txtBodyName.Text;
-                LabelInfo.LabelInfoJson = loginfostring;
+                LabelInfo.LabelInfoJson = labelInfoJson;
 
                 return this.LabelInfo;
             }
@@ -100,7 +100,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
         }
         #endregion
 
-        private void GetThermalDevice(ObservableCollection<VideoTree> source, List<VideoTree> leafNodes)
+        private void GetEmergencyAlarmDevices(ObservableCollection<VideoTree> source, List<VideoTree> leafNodes)
         {
             try
             {
@@ -112,7 +112,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
 
                 string strErrMsg;
                 List<DEV_INFO> lstDevice = ARClientResourcesDALBase.Instance.GetAllDevInfosV3("emerDevice", out strErrMsg);
-                var doorDict = lstDevice.GroupBy(c => c.parIndex).ToDictionary(c => c.Key, c => c.ToList());
+                var deviceDict = lstDevice.GroupBy(c => c.parIndex).ToDictionary(c => c.Key, c => c.ToList());
 
                 base.Dispatcher.Invoke(() =>
                 {
@@ -123,7 +123,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
                             VideoTree vt = OrgTransToVideoTree(org);
                             vt.Visible = Visibility.Visible;
                             source.Add(vt);
-                            this.CreateSubNodes(vt, gDict, doorDict, leafNodes);
+                            this.CreateSubNodes(vt, gDict, deviceDict, leafNodes);
                         }
                         foreach (VideoTree vt in leafNodes)
                         {
@@ -138,7 +138,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(this, "GetThermalDevice err:" + ex);
+                LogHelper.WriteError(this, "GetEmergencyAlarmDevices err:" + ex);
             }
         }
 
@@ -150,7 +150,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             this.SetParentNodeVisible(vt.ParentNode);
         }
 
-        private void CreateSubNodes(VideoTree pNode, Dictionary<string, List<ORG_INFO>> gDict, Dictionary<string, List<DEV_INFO>> gDoors, List<VideoTree> leafNodes)
+        private void CreateSubNodes(VideoTree pNode, Dictionary<string, List<ORG_INFO>> gDict, Dictionary<string, List<DEV_INFO>> gDevices, List<VideoTree> leafNodes)
         {
             if (gDict.ContainsKey(pNode.StrIndex))
             {
@@ -159,15 +159,15 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
                     VideoTree vt = OrgTransToVideoTree(org);
                     vt.ParentNode = pNode;
                     pNode.Nodes.Add(vt);
-                    CreateSubNodes(vt, gDict, gDoors, leafNodes);
+                    CreateSubNodes(vt, gDict, gDevices, leafNodes);
                 }
             }
 
-            if (gDoors.ContainsKey(pNode.StrIndex))
+            if (gDevices.ContainsKey(pNode.StrIndex))
             {
-                foreach (DEV_INFO door in gDoors[pNode.StrIndex])
+                foreach (DEV_INFO device in gDevices[pNode.StrIndex])
                 {
-                    VideoTree vt = AlarmDeviceVideoTree(door);
+                    VideoTree vt = AlarmDeviceVideoTree(device);
                     vt.ParentNode = pNode;
                     pNode.Nodes.Add(vt);
                     leafNodes.Add(vt);
@@ -202,16 +202,16 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
         }
 
 
-        private VideoTree AlarmDeviceVideoTree(DEV_INFO door)
+        private VideoTree AlarmDeviceVideoTree(DEV_INFO device)
         {
             VideoTree vt = new VideoTree();
             vt.Visible = Visibility.Visible;
             vt.IsEnabled = true;
-            vt.StrIndex = door.index;
-            vt.NodeName = door.name;
+            vt.StrIndex = device.index;
+            vt.NodeName = device.name;
             vt.IsVideoOrInfo = true;
             vt.IsExpanded = true;
-            vt.Tag = door;
+            vt.Tag = device;
             LogHelper.WriteInfo(this, string.Format("name:{0};index:{1}", vt.NodeName, vt.StrIndex));
             return vt;
         }
@@ -222,7 +222,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             Stack<string> camIndexlst = null;
             PreviewVideoCtrl pvc = null;
 
-            CameraSelectorControl ctrl = new CameraSelectorControl(this.GetThermalDevice);
+            CameraSelectorControl ctrl = new CameraSelectorControl(this.GetEmergencyAlarmDevices);
             ctrl.LeafNodeIcon = SkinsManager.GetImageSource("model_20017");
             ctrl.SelectedLeafNodeIcon = SkinsManager.GetImageSource("model_20017_Selected");
             ctrl.DisabledLeafNodeIcon = SkinsManager.GetImageSource("model_20017");
@@ -243,25 +243,25 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
                 {
                     DEV_INFO di = (DEV_INFO)vtree.Tag;
                     string strErrMsg = null;
-                    List<CAM_INFO> camList = ARClientResourcesDALBase.Instance.GetCamInfosByQueryKey(di.index, 10, ref strErrMsg, "talk");
+                    List<CAM_INFO> talkList = ARClientResourcesDALBase.Instance.GetCamInfosByQueryKey(di.index, 10, ref strErrMsg, "talk");
                     List<CAM_INFO> lockList = ARClientResourcesDALBase.Instance.GetCamInfosByQueryKey(di.index, 10, ref strErrMsg, "electricLock");
-                    List<CAM_INFO> carList = ARClientResourcesDALBase.Instance.GetCamInfosByQueryKey(di.index, 10, ref strErrMsg, "camera");
+                    List<CAM_INFO> cameraList = ARClientResourcesDALBase.Instance.GetCamInfosByQueryKey(di.index, 10, ref strErrMsg, "camera");
 
                     this._eaInfo = new EmergencyAlarmInfo();
                     this._eaInfo.name = di.name;
                     this._eaInfo.devCode = di.index;
-                    LogHelper.WriteInfo(this, string.Format("talk no:{0},lock no:{1},camera no:{2}", camList.Count, lockList.Count, carList.Count));
-                    if (0 < carList.Count)
+                    LogHelper.WriteInfo(this, string.Format("talk no:{0},lock no:{1},camera no:{2}", talkList.Count, lockList.Count, cameraList.Count));
+                    if (0 < cameraList.Count)
                     {
-                        this._eaInfo.cameraIndex = carList[0].index;
+                        this._eaInfo.cameraIndex = cameraList[0].index;
                     }
                     if (0 < lockList.Count)
                     {
                         this._eaInfo.lockIndex = lockList[0].index;
                     }
-                    if (0 < camList.Count)
+                    if (0 < talkList.Count)
                     {
-                        this._eaInfo.talkIndex = camList[0].index;
+                        this._eaInfo.talkIndex = talkList[0].index;
                     }
                     this.txtBodyName.Text = di.name;
                     this.DataContext = this._eaInfo;
