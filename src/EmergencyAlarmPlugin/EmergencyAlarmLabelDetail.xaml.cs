@@ -58,13 +58,13 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             Loaded -= EmergencyAlarmLabelDetail_Loaded;
             var allLabelInfo = CacheManager.Instance.GetLabelInfos_DeviceChannel23(CacheManager.Instance.CurrentScene.EyeCamera.index);
             var emergencyAlarmLabels = allLabelInfo?.FindAll((x) => x.TemplateId + string.Empty == PluginInit.PluginKey);
-            string json = null;
+            string err = null;
             CommonLabelInfo<EmergencyAlarmInfo> label = null;
             if (emergencyAlarmLabels != null && emergencyAlarmLabels.Count > 0)
             {
                 foreach (LabelInfo l in emergencyAlarmLabels)
                 {
-                    if (JsonController.DeserializeObject(ref json, ref label, l.LabelInfoJson))
+                    if (JsonController.DeserializeObject(ref err, ref label, l.LabelInfoJson))
                     {
                         if (label.ConcreteLabelInfo?.cameraIndex != null && !_devCameraCodes.ContainsKey(label.ConcreteLabelInfo?.name))
                         {
@@ -78,13 +78,11 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
 
         private async void PlayVideo(string strIndex)
         {
-            IntPtr pUser = IntPtr.Zero;
-            string str_net = ARClientResourcesDALBase.Instance.GetNetZone();
             ARClientSDK.PlayParam_INFO playParam = new ARClientSDK.PlayParam_INFO
             {
-                netzone = str_net,
+                netzone = ARClientResourcesDALBase.Instance.GetNetZone(),
                 iStreamType = ConfigManager.Instance.LabelVideoStreamType == "0" ? 0 : 1,
-                pUser = pUser
+                pUser = IntPtr.Zero
             };
             await bodyLabelVideo.StartVideo(strIndex, playParam, true, false);
 
@@ -108,10 +106,10 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             }
             else
             {
-                var _error = ARClientResourcesDALBase.Instance.StopTalk(_talkID);
-                if (_error < 0)
+                var error = ARClientResourcesDALBase.Instance.StopTalk(_talkID);
+                if (error < 0)
                 {
-                    LogHelper.WriteInfo(this, $"停止对讲失败 [{_talkID},{ErrorTransfer.ErrorCodeTransfer(_error)}] ");
+                    LogHelper.WriteInfo(this, $"停止对讲失败 [{_talkID},{ErrorTransfer.ErrorCodeTransfer(error)}] ");
                     return;
                 }
                 LogHelper.WriteInfo(this, "停止对讲成功");
@@ -253,15 +251,15 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             IsReadOnly = true;
             borderButton.Visibility = Visibility.Collapsed;
             base.Save();
-            CommonLabelInfo<EmergencyAlarmInfo> tbinfo = new CommonLabelInfo<EmergencyAlarmInfo>()
+            CommonLabelInfo<EmergencyAlarmInfo> commonLabelInfo = new CommonLabelInfo<EmergencyAlarmInfo>()
             {
                 DeviceAlarmIndexCode = EAInfo?.devCode,
                 CameraIndexCode = EAInfo?.cameraIndex,
                 ConcreteLabelInfo = EAInfo
             };
-            var cli_jsonObj = TempLabelInfo.GetInfoFromParent<CommonLabelInfo<object>>();
-            tbinfo.LabelStyleJson = cli_jsonObj.LabelStyleJson;
-            TempLabelInfo.SaveInfoToParent(tbinfo);
+            var savedInfo = TempLabelInfo.GetInfoFromParent<CommonLabelInfo<object>>();
+            commonLabelInfo.LabelStyleJson = savedInfo.LabelStyleJson;
+            TempLabelInfo.SaveInfoToParent(commonLabelInfo);
 
             string arTagType = LogInfoTags.SetTagLogObjectType(LabelInfo.TemplateId + "");
             string arTagTypeName = CacheManager.Instance?.Templates.FirstOrDefault(c => c.ID == LabelInfo.TemplateId)?.Name;
