@@ -34,9 +34,9 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             LabelDetail.CollectionStatusChanged += LabelDetail_CollectionStatusChanged;
             LabelInfo.Width = 324;
             LabelInfo.Height = 446;
-            var c2 = base.Parent as Canvas;
+            var parentCanvas = base.Parent as Canvas;
             LabelDetail.Show(
-                    (c2.Name == this.canvasBase.Name ? ExpendMethod.PtzDetailCanvas : ExpendMethod.DetailCanvas),
+                    (parentCanvas.Name == this.canvasBase.Name ? ExpendMethod.PtzDetailCanvas : ExpendMethod.DetailCanvas),
                         new System.Windows.Point(System.Windows.Controls.Canvas.GetLeft(this) + base.DetailShowPoint.X, System.Windows.Controls.Canvas.GetTop(this) + base.DetailShowPoint.Y),
                         IsBackPlay ? ConfigManager.Instance.MaxPlaybackLabelDetail : ConfigManager.Instance.MaxPreviewLabelDetail);
             LabelDetail.SetLabelStyle += ResetLabelBG;
@@ -66,7 +66,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
         /// <returns></returns>
         public override bool IsDeviceAlarmInLabel(string deviceIndexCode)
         {
-            return false; ;
+            return false;
         }
 
         public override void Show(Canvas parent, LABEL[] pts, ContainerType type)
