@@ -18,25 +18,25 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
 
             //获取标签服务的地址
             PluginConfig pluginConfig = PluginConfigManager.Instance.componentDictionary.ElementAt(0).Value.ElementAt(0);
-            URL = $"{pluginConfig.ProtocalType}://{pluginConfig.ServerIP}:{pluginConfig.ServerPort}{"/iarrm-bldm/web/base_label_isee_emergency_alarm#/"}";
+            URL = $"{pluginConfig.ProtocalType}://{pluginConfig.ServerIP}:{pluginConfig.ServerPort}/iarrm-bldm/web/base_label_isee_emergency_alarm#/";
 
             //创建窗口
             int EmergencyCount = 1;
             for (int i = 0; i < EmergencyCount; i++)
             {
 
-                CefControlEx electronWindow;
+                CefControlEx cefWindow;
                 if (PluginConfigManager.Instance.componentDictionary != null &&
                     PluginConfigManager.Instance.componentDictionary.Count > 0)
                 {
-                    electronWindow = new CefControlEx() { Address = URL };
+                    cefWindow = new CefControlEx() { Address = URL };
                 }
                 else
                 {
-                    electronWindow = new CefControlEx();
+                    cefWindow = new CefControlEx();
                 }
-                ExpendMethod.CefInitLayer.Children.Add(electronWindow);
-                ExpendMethod.AddCefWindow(electronWindow.Address, electronWindow);
+                ExpendMethod.CefInitLayer.Children.Add(cefWindow);
+                ExpendMethod.AddCefWindow(cefWindow.Address, cefWindow);
             }
         }
         public void UnLoadingInit()
