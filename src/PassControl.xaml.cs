@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Common.Plugin.EmergencyAlarmLabelPlugin;
 
 namespace Common.Plugin.EmergencyAlarmLabelPlugin
 {
@@ -57,16 +56,16 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
         private Dictionary<string, string> _indexCodes;
         private string _skinType;
         bool _isDragging;
-        Point _StartPoint;
+        Point _startPoint;
 
         private Canvas _container;
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
             gridWeb.Children.Clear();
-            TClose();
+            Close();
         }
-        private void TClose()
+        private void Close()
         {
             if (!(this.Parent is Canvas canvas))
             {
@@ -106,8 +105,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
 
             var containerHeight = _container.ActualHeight;
             var containerWidth = _container.ActualWidth;
-            var change = new Point(e.HorizontalChange, e.VerticalChange);
-            var pt = new Point(_StartPoint.X + change.X, _StartPoint.Y + e.VerticalChange);
+            var pt = new Point(_startPoint.X + e.HorizontalChange, _startPoint.Y + e.VerticalChange);
             // 检查 pt 是否在画布范围中
             if (pt.X <= 0 || pt.Y <= 0 || !(pt.X + 50 < containerWidth) || !(pt.Y + 50 < containerHeight))
             {
@@ -115,7 +113,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
             }
 
             SetPosition(pt);
-            _StartPoint = pt;
+            _startPoint = pt;
         }
 
         private void Thumb_PreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -131,7 +129,7 @@ namespace Common.Plugin.EmergencyAlarmLabelPlugin
                 return;
             }
 
-            _StartPoint = GetPosition(this);
+            _startPoint = GetPosition(this);
             _isDragging = true;
         }
         private Point GetPosition(FrameworkElement uc)
