@@ -32,7 +32,7 @@ namespace HostExample
 
         private static void FillHostData()
         {
-            PluginInfo plugin = new PluginInfo { PluginId = "EmergencyAlarmLabel" };
+            PluginInfo plugin = new PluginInfo { PluginId = PluginInit.PluginID };
             plugin.Configs.Add(new PluginConfig { ProtocalType = "http", ServerIP = "127.0.0.1", ServerPort = "8080" });
             PluginManager.Instance.LabelPlugins.Add(plugin);
 
